@@ -388,29 +388,29 @@ namespace RollOfTheScout
             // A static handle lets code outside this class reach the same Harmony instance and id.
             HarmonyInstance = _harmony;
 
-            // ① 篝火点燃
+            // 篝火点燃
             var lightMethod = AccessTools.Method(typeof(Campfire), "Light_Rpc");
             TryPatch("Campfire.Light_Rpc", lightMethod, null,
                 AccessTools.Method(typeof(CampfireLightPatch), nameof(CampfireLightPatch.Postfix)));
 
-            // ② 箱子开出物
+            // 箱子开出物
             var chestSpawnMethod = AccessTools.Method(typeof(RespawnChest), "SpawnItems",
                 new Type[] { typeof(List<Transform>) });
             TryPatch("RespawnChest.SpawnItems", chestSpawnMethod,
                 AccessTools.Method(typeof(RespawnChestPatch), nameof(RespawnChestPatch.Prefix)), null);
 
-            // ②b 复活
+            // 复活
             var reviveMethod = ResolveMethod(typeof(Character), "ReviveCharacter", typeof(bool));
             TryPatch("Character.ReviveCharacter (复活继承·确定性通道)", reviveMethod,
                 AccessTools.Method(typeof(ReviveCharacterPatch), nameof(ReviveCharacterPatch.Prefix)),
                 AccessTools.Method(typeof(ReviveCharacterPatch), nameof(ReviveCharacterPatch.Postfix)));
 
-            // ②c 背人状态自愈
+            // 背人状态自愈
             var carryUpdate = AccessTools.Method(typeof(CharacterCarrying), "Update");
             TryPatch("CharacterCarrying.Update (背人状态自愈)", carryUpdate, null,
                 AccessTools.Method(typeof(CarryReleaseWatchdogPatch), nameof(CarryReleaseWatchdogPatch.Postfix)));
 
-            // ③ 拾取拦截
+            // 拾取拦截
             var addItemMethod = AccessTools.Method(typeof(Player), "AddItem");
             // Several prefixes hook Player.AddItem, including ones registered further down. With
             // no priorities given, Harmony runs them in registration order, so moving these calls
@@ -422,12 +422,12 @@ namespace RollOfTheScout
             TryPatch("Player.AddItem (死灵法师·骸骨·魔盒变书)", addItemMethod,
                 AccessTools.Method(typeof(NecromancerPickupPatch), nameof(NecromancerPickupPatch.Prefix)), null);
 
-            // ③b 程序员·溢出
+            // 程序员·溢出
             var addStaminaMethod = ResolveMethod(typeof(Character), "AddExtraStamina", typeof(float));
             TryPatch("Character.AddExtraStamina (程序员·溢出)", addStaminaMethod,
                 AccessTools.Method(typeof(ProgrammerOverflowPatch), nameof(ProgrammerOverflowPatch.Prefix)), null);
 
-            // ④ 拾取请求（Item.RequestPickup 存在多个重载，按「首参为 PhotonView 的那一个」解析）
+            // 拾取请求（Item.RequestPickup 存在多个重载，按「首参为 PhotonView 的那一个」解析）
             var pickupMethod = ResolveItemRequestPickup();
             if (pickupMethod != null)
             {
@@ -467,7 +467,7 @@ namespace RollOfTheScout
                 Log.LogWarning("[RollOfTheScout] 未找到 Item.RequestPickup，潘多拉·拾取效果将不可用。");
             }
 
-            // ⑤ 混乱末影人·末影：丢/扔清除
+            // 混乱末影人·末影：丢/扔清除
             var thrownSetMethod = AccessTools.Method(typeof(Item), "RPC_SetThrownData");
             if (thrownSetMethod != null)
             {
@@ -478,7 +478,7 @@ namespace RollOfTheScout
             {
                 Log.LogWarning("[RollOfTheScout] 未找到 Item.RPC_SetThrownData，混乱末影人·末影的「丢弃清除」效果将不生效。");
             }
-            // ⑥ 食用拦截：转职 + 野人·野性未泯 + 待皓·模因污染 + 太空食品 + 榔王 + 混乱末影人末影 + 捣蛋鬼蛀牙
+            // 食用拦截：转职 + 野人·野性未泯 + 待皓·模因污染 + 太空食品 + 榔王 + 混乱末影人末影 + 捣蛋鬼蛀牙
             var consumeMethod = ResolveItemConsume();
             if (consumeMethod != null)
             {
@@ -509,37 +509,37 @@ namespace RollOfTheScout
                 Log.LogWarning("[RollOfTheScout] 未找到 Item.Consume，转职、野人·野性未泯与待皓·模因污染将只依赖 GlobalEvents.OnItemConsumed 兜底通道。");
             }
 
-            // ⑦ 检查点旗帜着色
+            // 检查点旗帜着色
             var flagMethod = ResolveMethod(typeof(CheckpointFlag), "SetColor", typeof(Vector3));
             TryPatch("CheckpointFlag.SetColor", flagMethod, null,
                 AccessTools.Method(typeof(CheckpointFlagPatch), nameof(CheckpointFlagPatch.Postfix)));
 
-            // ⑧ 表情拦截（插画家）
+            // 表情拦截（插画家）
             var emoteMethod = ResolveMethod(typeof(CharacterAnimations), "RPCA_PlayRemove", typeof(string));
             TryPatch("CharacterAnimations.RPCA_PlayRemove", emoteMethod, null,
                 AccessTools.Method(typeof(EmotePatch), nameof(EmotePatch.Postfix)));
 
-            // ⑨ 挑战者「不屑」钩挂拦截
+            // 挑战者「不屑」钩挂拦截
             var hookMethod = ResolveMethod(typeof(RescueHook), "RPCA_RescueCharacter", typeof(Photon.Pun.PhotonView));
             TryPatch("RescueHook.RPCA_RescueCharacter (挑战者·不屑)", hookMethod, null,
                 AccessTools.Method(typeof(ChallengerHookPatch), nameof(ChallengerHookPatch.Postfix)));
 
-            // ⑩ 法师·天灾兜底
+            // 法师·天灾兜底
             var tornadoTargetMethod = ResolveMethod(typeof(Tornado), "PickTarget", null);
             TryPatch("Tornado.PickTarget (法师·天灾兜底)", tornadoTargetMethod,
                 AccessTools.Method(typeof(TornadoPickTargetPatch), nameof(TornadoPickTargetPatch.Prefix)), null);
 
-            // ⑪-a 特级厨师/炊事员·烹饪感知
+            // 特级厨师/炊事员·烹饪感知
             var cookingFinishMethod = ResolveMethod(typeof(ItemCooking), "FinishCookingImpl", null);
             TryPatch("ItemCooking.FinishCookingImpl (特级厨师/炊事员·烹饪感知)", cookingFinishMethod,
                 AccessTools.Method(typeof(CookingFinishPatch), nameof(CookingFinishPatch.Prefix)), null);
 
-            // ⑪-b 和平主义者·右键改踢人
+            // 和平主义者·右键改踢人
             var reachMethod = ResolveMethod(typeof(CharacterGrabbing), "RPCA_StartReaching", null);
             TryPatch("CharacterGrabbing.RPCA_StartReaching (和平主义者·右键改踢人)", reachMethod, null,
                 AccessTools.Method(typeof(PacifistReachPatch), nameof(PacifistReachPatch.Postfix)));
 
-            // ⑫ 自恋狂·防晒喷雾消耗与防晒状态
+            // 自恋狂·防晒喷雾消耗与防晒状态
             var reduceUsesMethod = ResolveMethod(typeof(Action_ReduceUses), "ReduceUsesRPC", null);
             TryPatch("Action_ReduceUses.ReduceUsesRPC (自恋狂·防晒喷雾用完)", reduceUsesMethod, null,
                 AccessTools.Method(typeof(SunscreenUsePatch), nameof(SunscreenUsePatch.Postfix)));
@@ -554,14 +554,14 @@ namespace RollOfTheScout
             TryPatch("Affliction_Sunscreen.Stack (自恋狂·精致·获得防晒状态·刷新)", sunscreenStackMethod, null,
                 AccessTools.Method(typeof(NarcissistSunscreenStatusPatch), nameof(NarcissistSunscreenStatusPatch.StackPostfix)));
 
-            // ⑬ 乐队成员：乐器拾取 + 演奏
+            // 乐队成员：乐器拾取 + 演奏
             TryPatch("Player.AddItem (乐队成员·乐器)", addItemMethod,
                 AccessTools.Method(typeof(BandPickupPatch), nameof(BandPickupPatch.Prefix)), null);
             var bugleStartMethod = ResolveMethod(typeof(BugleSFX), "RPC_StartToot", typeof(int));
             TryPatch("BugleSFX.RPC_StartToot (乐队成员·演奏)", bugleStartMethod, null,
                 AccessTools.Method(typeof(BandBuglePatch), nameof(BandBuglePatch.StartTootPostfix)));
 
-            // ⑬ 迈尔斯残魂：童军的盛情
+            // 迈尔斯残魂：童军的盛情
             var milesCloneMethod = ResolveMethod(typeof(Peak.Action_CloneSelectedItem), "RPCA_Shoot", typeof(Vector3));
             TryPatch("Action_CloneSelectedItem.RPCA_Shoot (迈尔斯残魂·童军的盛情)", milesCloneMethod, null,
                 AccessTools.Method(typeof(MilesClonePatch), nameof(MilesClonePatch.Postfix)));
@@ -612,17 +612,17 @@ namespace RollOfTheScout
             TryPatch("Player.AddItem (迈尔斯残魂·宝石首拾)", addItemMethod,
                 AccessTools.Method(typeof(MilesAddItemPickupPatch), nameof(MilesAddItemPickupPatch.Prefix)), null);
 
-            // ⑭ 炮手·火力
+            // 炮手·火力
             var cannonMethod = ResolveMethod(typeof(ScoutCannon), "RPCA_LaunchTarget", typeof(int));
             TryPatch("ScoutCannon.RPCA_LaunchTarget (炮手·火力)", cannonMethod, null,
                 AccessTools.Method(typeof(GunnerCannonPatch), nameof(GunnerCannonPatch.Postfix)));
 
-            // ⑮ 童军·开行李箱
+            // 童军·开行李箱
             var luggageMethod = ResolveMethod(typeof(Luggage), "OpenLuggageRPC", typeof(bool));
             TryPatch("Luggage.OpenLuggageRPC (童军·开箱)", luggageMethod, null,
                 AccessTools.Method(typeof(ScoutLuggagePatch), nameof(ScoutLuggagePatch.Postfix)));
 
-            // ⑯ 名牌职业前缀
+            // 名牌职业前缀
             var playerNamesMethod = ResolveMethod(typeof(UIPlayerNames), "UpdateName", typeof(int));
             TryPatch("UIPlayerNames.UpdateName (头顶职业前缀)", playerNamesMethod, null,
                 AccessTools.Method(typeof(DisplayNamePatch), nameof(DisplayNamePatch.Postfix)));
