@@ -50,11 +50,9 @@ namespace RollOfTheScout.Patches
         public static void Prefix(Item __instance, int consumerActor)
         {
             Character c = ByActor(consumerActor);
+            if (!ChaosEndermanPickupPatch.Marked.Contains(__instance) || c == null) { return; }
             Character other = RandomOther(c);
-            if (ChaosEndermanPickupPatch.Marked.Contains(__instance) && c != null && other != null)
-            {
-                c.transform.position = other.transform.position;
-            }
+            if (other != null) { c.transform.position = other.transform.position; }
         }
     }
 

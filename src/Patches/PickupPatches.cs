@@ -128,8 +128,9 @@ namespace RollOfTheScout.Patches
             c.AddExtraStamina(0.1f);
             c.AddStatus("Poison", ModConfig.Alchemist.EquivalentExchangeNegative.Value);
             Pickups[c.Actor] = Pickups.TryGetValue(c.Actor, out int n) ? n + 1 : 1;
+            if (Pickups[c.Actor] % ModConfig.Alchemist.EnergyDrainEveryN.Value != 0) { return; }
             Character other = RandomOther(c);
-            if (Pickups[c.Actor] % ModConfig.Alchemist.EnergyDrainEveryN.Value == 0 && other != null)
+            if (other != null)
             {
                 other.stamina -= 0.1f;
                 c.stamina += 0.1f;
